@@ -73,6 +73,7 @@ namespace TaltaLia.Updater
 namespace TaltaLia.Updater
 {
     using TaltaLia.Updater.Properties;
+    using Microsoft.WindowsMobile.DeviceUpdate;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
