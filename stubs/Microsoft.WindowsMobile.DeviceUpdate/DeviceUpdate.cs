@@ -77,15 +77,16 @@ namespace Microsoft.WindowsMobile.DeviceUpdate
 
         public void Update(string[] packages, UpdateType type, Action<IUpdateProgress> progress, object state)
         {
+            var names = packages.Select(package => package.Substring(package.LastIndexOf('/') + 1)).ToArray();
             int number = 0;
-            foreach (var package in packages)
-                Report(progress, new UpdateStep { StepNumber = ++number, Name = package.Substring(package.LastIndexOf('/') + 1), PercentageAvailable = true }, 4);
+            foreach (var name in names)
+                Report(progress, new UpdateStep { StepNumber = ++number, Name = name, PercentageAvailable = true }, 4);
             Report(progress, new UpdateStep { StepNumber = ++number, Name = "Restarting the phone" }, 30);
-            if (packages.Length == 0)
+            if (names.Length == 0)
                 return;
 
             // "diff-7.0.7008.0-7.0.7355.0-armv7-..." ends on 7.0.7355.0, written as 07.00.07355.00
-            var target = packages.Last().Substring(packages.Last().LastIndexOf('/') + 1).Split('-')[2].Split('.');
+            var target = names.Last().Split('-')[2].Split('.');
             OSVersion = string.Join(".", target.Select((part, i) => int.Parse(part).ToString(i == 2 ? "D5" : "D2")));
             File.WriteAllLines(DeviceManager.DevicesFile, File.ReadAllLines(DeviceManager.DevicesFile)
                 .Select(line => line.Split(' ')[0] == UniqueIdentifier ? UniqueIdentifier + " " + OSVersion : line));
