@@ -115,7 +115,7 @@ namespace TaltaLia.Updater
             if (value == null)
             {
                 Console.WriteLine("\nYou probably should pick a language first\n");
-                id = PrintLanguage(updater);
+                Environment.Exit(1);
             }
             else if (Int32.TryParse(value, out id))
             {
@@ -202,24 +202,30 @@ namespace TaltaLia.Updater
                 {
                     string uniqueId = conn.UniqueIdentifier;
                     IDevice device = manager.AcquireDevice(uniqueId);
-                    if (device.DeviceInfo.OSVersion.StartsWith("07.00.07004"))
+                    try
                     {
-                        Console.WriteLine("pre-Nodo");
-                        device.Update(new[] { "http://download.windowsupdate.com/msdownload/update/software/dflt/2011/02/diff-7.0.7004.0-7.0.7008.0-armv7-retail-microsoft.pks_fe49cc6a5f39389728a769f9013dcd491bd65168.cab" }, UpdateType.OSComponentsOnly, HandleProgress, null);
-                        Console.WriteLine("Please restart the app to update to NoDo");
+                        if (device.DeviceInfo.OSVersion.StartsWith("07.00.07004"))
+                        {
+                            Console.WriteLine("pre-Nodo");
+                            device.Update(new[] { "http://download.windowsupdate.com/msdownload/update/software/dflt/2011/02/diff-7.0.7004.0-7.0.7008.0-armv7-retail-microsoft.pks_fe49cc6a5f39389728a769f9013dcd491bd65168.cab" }, UpdateType.OSComponentsOnly, HandleProgress, null);
+                            Console.WriteLine("Please restart the app to update to NoDo");
+                        }
+                        else if (device.DeviceInfo.OSVersion.StartsWith("07.00.07008"))
+                        {
+                            Console.WriteLine("Updating you to NoDo");
+
+                            var mui = SelectedLanguage.MUI;
+                            var filesToBeInstalled = osUpdates.ToList();
+                            filesToBeInstalled.AddRange(languageUpdates.Where(tmpUpdate => tmpUpdate.Contains(string.Format("lang_{0}.pks", mui))).ToList());
+                            filesToBeInstalled.Sort((a, b) => string.Compare(a.Substring(87), b.Substring(87)));
+
+                            device.Update(filesToBeInstalled.ToArray(), UpdateType.OSComponentsOnly, HandleProgress, null);
+                        }
                     }
-                    else if (device.DeviceInfo.OSVersion.StartsWith("07.00.07008"))
+                    finally
                     {
-                        Console.WriteLine("Updating you to NoDo");
-
-                        var mui = SelectedLanguage.MUI;
-                        var filesToBeInstalled = osUpdates.ToList();
-                        filesToBeInstalled.AddRange(languageUpdates.Where(tmpUpdate => tmpUpdate.Contains(string.Format("lang_{0}.pks", mui))).ToList());
-                        filesToBeInstalled.Sort((a, b) => string.Compare(a.Substring(87), b.Substring(87)));
-
-                        device.Update(filesToBeInstalled.ToArray(), UpdateType.OSComponentsOnly, HandleProgress, null);
+                        manager.ReleaseDevice(device);
                     }
-                    manager.ReleaseDevice(device);
                 }
             }
             else
