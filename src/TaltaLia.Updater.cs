@@ -52,8 +52,7 @@ namespace TaltaLia.Updater
                 {
                     if (object.ReferenceEquals(resourceMan, null))
                     {
-                        ResourceManager manager = new ResourceManager("TaltaLia.Updater.Properties.Resources", typeof(Resources).Assembly);
-                        resourceMan = manager;
+                        resourceMan = new ResourceManager("TaltaLia.Updater.Properties.Resources", typeof(Resources).Assembly);
                     }
                     return resourceMan;
                 }
